@@ -1,10 +1,4 @@
-using DevExpress.Utils;
 using DevExpress.Xpo;
-using DevExpress.XtraBars.Ribbon;
-using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Views.Base;
-using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using DevExpress.XtraRichEdit;
 using Rebex.Mail;
 using Rebex.Mime.Headers;

@@ -11,7 +11,6 @@ using PELSANIA.RALSAVEL.DMS.Library.Formularze;
 using DevExpress.LookAndFeel;
 using PELSANIA.RALSAVEL.DMS.Library.Klasy;
 using DevExpress.Skins;
-using DevExpress.Skins.XtraForm;
 using System.Data;
 
 namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
