@@ -455,10 +455,6 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 						break;
 				}
 
-                // This second Connect runs right after the SslMode one, whichever Ssl value was
-                // chosen, so the port must accept implicit SSL for it to succeed.
-                Pop3Server.Connect(strPop3Server, iPort, null, Pop3Security.Secure);
-
 				Pop3Server.Login(strLogin, strPassword, Pop3Authentication.Auto);
 				return Pop3Server;
 			}

@@ -1004,11 +1004,12 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 				{
 					SQLCommand.CommandType = CommandType.StoredProcedure;
 
-					SQLCommand.Parameters.Add("@Id", SqlDbType.Int).Value = Globalne.IdUzytkownika;
-					SQLCommand.Parameters.Add("@Tresc", SqlDbType.Int).Value = Globalne.IdFirmy;
+					SQLCommand.Parameters.Add("@Id", SqlDbType.Int).Value = iId;
+					SQLCommand.Parameters.Add("@Tresc", SqlDbType.VarChar).Value = strTresc;
 
 					cnn.ConnectionString = Globalne.ConnectionString;
 					cnn.Open();
+					SQLCommand.ExecuteNonQuery();
 					cnn.Close();
 					cnn.Dispose();
 				}
@@ -1987,10 +1988,11 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 				{
 					DataTable dtDane = new DataTable();
 					SQLCommand.Parameters.Add("@Id_Programu", SqlDbType.Int).Value = Globalne.IdProgramu;
+					SQLCommand.CommandType = CommandType.StoredProcedure;
 
 					SQLConnection.ConnectionString = Globalne.ConnectionString;
 					SQLConnection.Open();
-					SQLCommand.ExecuteReader();
+					dtDane.Load(SQLCommand.ExecuteReader());
 					SQLConnection.Close();
 					SQLConnection.Dispose();
 

@@ -124,7 +124,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
         /// <summary>
         /// Sends nothing directly. It fills the message, starts the background loop and enqueues
         /// the message on the global queue. A missing subject only warns, but an empty recipient
-        /// list stops the send.
+        /// list stops the send and reports an empty id.
         /// </summary>
         private void WyslijEMail()
         {
@@ -188,6 +188,8 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
             else
             {
                 XtraMessageBox.Show("Należy podać co najmniej jeden adres odbiorcy wiadomości.", "Komunikat e-Poczta Syvafen RALSAVEL", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                // Nothing is sent or stored; the empty id ends the caller's wait.
+                ID_Maila = "";
             }
         }
         #endregion
@@ -290,6 +292,8 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                                                           MailMessageDoWyslania.Subject, MailMessageDoWyslania.InReplyTo.ToString(), MailMessageDoWyslania.MessageId.Id, null,
                                                           true, false, true, System.Text.Encoding.UTF8.GetString(MailMessageDoWyslania.ToByteArray(), 0, 
                                                           MailMessageDoWyslania.ToByteArray().Length), Globalne.dictIdKod["Outbox"]);
+
+                ID_Maila = id_maila.ToString();
 
                 if (id_maila != null && strIdSesji != null)
                     UzupelnijObiekt(id_maila);

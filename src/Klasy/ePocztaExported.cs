@@ -354,6 +354,12 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     Globalne.PortPocztyWych = int.Parse(dt.Rows[0]["Port_Poczty_Wychodzacej"].ToString());
                     Globalne.SSLPocztyWych = dt.Rows[0]["SSL_Poczty_Wychodzacej"].ToString();
                     Globalne.AutPocztyWych = dt.Rows[0]["Aut_Poczty_Wychodzacej"].ToString();
+                    Globalne.ImapPocztyPrzych = bool.Parse(dt.Rows[0]["Imap"].ToString());
+                    Globalne.SerwerPocztyPrzych = dt.Rows[0]["Serwer_Poczty_Przychodzacej"].ToString();
+                    Globalne.PortPocztyPrzych = int.Parse(dt.Rows[0]["Port_Poczty_Przychodzacej"].ToString());
+                    Globalne.SSLPocztyPrzych = dt.Rows[0]["SSL_Poczty_Przychodzacej"].ToString();
+                    Globalne.AutPocztyPrzych = dt.Rows[0]["Aut_Poczty_Przychodzacej"].ToString();
+                    Globalne.KasujEmaile = bool.Parse(dt.Rows[0]["Kasuj_Emaile"].ToString());
                     Globalne.Nr_skrzynki = 2;
                     Globalne.PotwierdzenieOdbioru = bool.Parse(dt.Rows[0]["Potwierdzenie_Odbioru"].ToString());
                     if (Globalne.ds.Tables["EmailFolder"] == null)
