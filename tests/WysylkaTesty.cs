@@ -1,0 +1,134 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using PELSANIA.RALSAVEL.DMS.Library.Klasy;
+using Xunit;
+
+namespace PELSANIA.RALSAVEL.DMS.Library.Tests
+{
+    /// <summary>Background send through the entry points, the send queue thread and the folder listing.</summary>
+    public class WysylkaTesty
+    {
+        public WysylkaTesty() { Srodowisko.OproznijSkrzynke(); Komunikaty.Wyczysc(); }
+
+        public static string SesjaZMailem(string temat, string doKogo = "jan@localhost;anna@localhost")
+        {
+            // UtworzZalacznikStream keeps its file open, so each session gets its own.
+            string zalacznik = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, "oferta.txt");
+            File.WriteAllText(zalacznik, "oferta");
+            return Srodowisko.NowaSesja("do", doKogo, "temat", temat, "tresc", "<html><body><p>Treść " + temat + "</p></body></html>",
+                                        "zalacznik", zalacznik, "SPRAWA", "11");
+        }
+
+        static DataRow Mail(string id)
+        {
+            return Srodowisko.Sql("SELECT * FROM zd_email WHERE id = @id", "@id", int.Parse(id)).Rows[0];
+        }
+
+        [Fact]
+        public void WyslijWTle_WysylaZapisujeWWyslanychIPowiazuje()
+        {
+            string sesja = SesjaZMailem("Oferta w tle");
+            string id = ePocztaExported.WyslijWTle(Srodowisko.Polaczenie, sesja, "1", "1", "1", "F");
+
+            Rebex.Mail.MailMessage m = Srodowisko.Wczytaj(Srodowisko.Maile().Single());
+            Assert.Equal("Oferta w tle", m.Subject);
+            Assert.Equal("jan@localhost, anna@localhost", m.To.ToString());
+            Assert.Contains("<p><html><body><p>Treść Oferta w tle</p></body></html><br></p>\n<p class=", m.BodyHtml);
+            Assert.Equal("oferta.txt", m.Attachments.Single().FileName);
+            DataRow r = Mail(id);
+            Assert.Equal(2, r["id_folderu"]);
+            Assert.Contains("Subject: Oferta w tle", r["email_mime"].ToString());
+            Assert.Equal("SPRAWA:11", Srodowisko.Wartosc("SELECT kod || ':' || id_obiektu FROM zd_email_obiekty WHERE id_email = @id", "@id", r["id"]));
+            Assert.Empty(Komunikaty.Pokazane());
+
+            // The same session handling through the other two entry points.
+            string drugi = "Drugi " + Guid.NewGuid(), trzeci = "Trzeci " + Guid.NewGuid();
+            ePocztaExported.UruchomWyslanieMailaWTle(SesjaZMailem(drugi));
+            ePocztaExported.OdbierzEmaileWTle(SesjaZMailem(trzeci));
+            Assert.Equal(new[] { drugi, "Oferta w tle", trzeci }, Srodowisko.Maile().Select(f => Srodowisko.Wczytaj(f).Subject).OrderBy(s => s));
+            Assert.Equal(2L, Srodowisko.Wartosc("SELECT count(*) FROM zd_email WHERE temat IN (@d, @t) AND id_folderu = 2", "@d", drugi, "@t", trzeci));
+        }
+
+        [Fact]
+        public void WyslijWTle_WersjaBrakKontaIBrakOdbiorcy()
+        {
+            Srodowisko.Sql("UPDATE zd_wersja SET wersja = '8.10.5'");
+            try { Assert.Equal("-4", ePocztaExported.WyslijWTle(Srodowisko.Polaczenie, SesjaZMailem("x"), "1", "1", "1", "F")); }
+            finally { Srodowisko.Sql("UPDATE zd_wersja SET wersja = '8.10.6'"); }
+            Assert.Equal("-2", ePocztaExported.WyslijWTle(Srodowisko.Polaczenie, SesjaZMailem("x"), "1", "1", "99", "U"));
+
+            long przed = (long)Srodowisko.Wartosc("SELECT count(*) FROM zd_email");
+            Assert.Equal("", ePocztaExported.WyslijWTle(Srodowisko.Polaczenie, SesjaZMailem("Bez odbiorcy", ""), "1", "1", "1", "F"));
+            Assert.Equal(przed, Srodowisko.Wartosc("SELECT count(*) FROM zd_email"));
+            Assert.Empty(Srodowisko.Maile());
+            Thread.Sleep(300);
+            Assert.Equal(new[] {
+                "Wersja bazy i wersja programu różnią się." + Environment.NewLine + "Wersja programu: 8.10.6" + Environment.NewLine + "Wersja bazy: 8.10.5",
+                "Konto użytkownika nie zostało zdefiniowane w programie e-Poczta RALSAVEL.",
+                "Należy podać co najmniej jeden adres odbiorcy wiadomości." }, Komunikaty.Pokazane());
+        }
+
+        [Fact]
+        public void WyslijWTle_BezSerweraSmtpZapisujeWDoWyslania()
+        {
+            Srodowisko.Sql("UPDATE zd_email_konfiguracja SET port_poczty_wychodzacej = 10026 WHERE id = 1");
+            string id;
+            try { id = ePocztaExported.WyslijWTle(Srodowisko.Polaczenie, SesjaZMailem("Do kolejki"), "1", "1", "1", "F"); }
+            finally { Srodowisko.Sql("UPDATE zd_email_konfiguracja SET port_poczty_wychodzacej = 10025 WHERE id = 1"); }
+
+            Assert.Equal(3, Mail(id)["id_folderu"]);
+            Assert.Empty(Srodowisko.Maile());
+            Thread.Sleep(300);
+            Assert.StartsWith("Ustanowienie połączenia nie było możliwe. Sprawdź ustawienia w konfiguracji.", Komunikaty.Pokazane().Single());
+        }
+
+        [Fact]
+        public void WyslijWTle_BezTematuOstrzegaIWysyla()
+        {
+            string id = ePocztaExported.WyslijWTle(Srodowisko.Polaczenie, SesjaZMailem(""), "1", "1", "1", "F");
+            Assert.Equal(2, Mail(id)["id_folderu"]);
+            Assert.Single(Srodowisko.Maile());
+            Thread.Sleep(300);
+            Assert.Equal(new[] { "Wiadomość zostanie wysłana bez tematu." }, Komunikaty.Pokazane());
+        }
+
+        [Fact]
+        public void Watki_WatekWysylajacyWysylaKolejke()
+        {
+            Srodowisko.UstawKonto();
+            string przebieg = Guid.NewGuid().ToString();
+            foreach (string temat in new[] { "Kolejka 1 " + przebieg, "Kolejka 2 " + przebieg })
+            {
+                MailKreator mk = new MailKreator();
+                mk.UstawFrom("jan@localhost");
+                mk.UstawTo("anna@localhost");
+                mk.UstawTemat(temat);
+                mk.UstawBody("<p>" + temat + "</p>", true);
+                Globalne.qKolejkaWysylajaca.Enqueue(mk);
+            }
+            Watki.UruchomWatekWysylajacy();
+            for (int i = 0; i < 100 && Watki.WatekWysylajacyJestUruchomiony; i++) Thread.Sleep(100);
+
+            Assert.Empty(Globalne.qKolejkaWysylajaca);
+            Assert.Equal(2, Srodowisko.Maile().Length);
+            Assert.Equal(2L, Srodowisko.Wartosc("SELECT count(*) FROM zd_email WHERE temat LIKE '%' || @p AND id_folderu = 2 AND email_wyslany", "@p", przebieg));
+        }
+
+        [Fact]
+        public void Watki_PobierzEmaileZwracaBiezacyFolder()
+        {
+            Srodowisko.UstawKonto();
+            ProceduryWbudowane.DodajEmaila("a@x", "", "b@x", "", "t", DateTime.Now, 0, false, "Normalny", "W wysłanych", "", "", null, false, false, true, "m", 2);
+            Globalne.IdFolderu = 2;
+            DataTable dt = Watki.UruchomWatekPobierzEmaile();
+            Assert.Contains(dt.Rows.Cast<DataRow>(), r => r["Temat"].ToString() == "W wysłanych");
+            Assert.All(dt.Rows.Cast<DataRow>(), r => Assert.Equal(2, r["Id_Folderu"]));
+            Assert.Equal(dt.Rows.Count.ToString(), ProceduryWbudowane.PoliczEmaile());
+            Globalne.IdFolderu = null;
+            Assert.DoesNotContain(Watki.UruchomWatekPobierzEmaile().Rows.Cast<DataRow>(), r => r["Temat"].ToString() == "W wysłanych");
+        }
+    }
+}
