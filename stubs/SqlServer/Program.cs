@@ -194,10 +194,10 @@ class Sesja
         {
             Match m;
             if ((m = MetadaneBulk.Match(sql)).Success)
-                MetadaneTabeli(t, NazwaPg(m.Groups["t"].Value));
+                MetadaneTabeli(t, Tabela(m.Groups["t"].Value));
             else if ((m = InsertBulk.Match(sql)).Success)
             {
-                tabelaBulk = NazwaPg(m.Groups["t"].Value);
+                tabelaBulk = Tabela(m.Groups["t"].Value);
                 t.Done(DONE, 0, 0);
             }
             else
@@ -214,6 +214,14 @@ class Sesja
             t.Done(DONE, DoneError, 0);
         }
         return t.ToArray();
+    }
+
+    /// <summary>A table named as SQL Server would find it: case-insensitively, quoted for PostgreSQL.</summary>
+    string Tabela(string nazwa)
+    {
+        using var cmd = new NpgsqlCommand("SELECT quote_ident(relname) FROM pg_class WHERE lower(relname) = @n AND relkind IN ('r', 'v', 'p') AND pg_table_is_visible(oid)", pg);
+        cmd.Parameters.AddWithValue("n", NazwaPg(nazwa));
+        return cmd.ExecuteScalar() as string ?? NazwaPg(nazwa);
     }
 
     /// <summary>SqlBulkCopy's metadata batch: @@trancount, the table's columns, one collation row a column.</summary>
