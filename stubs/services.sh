@@ -59,7 +59,7 @@ SQL
 
 sqlserver() {
     dotnet build -c Release "$root/stubs/SqlServer/SqlServer.csproj" -o "$run/sqlserver" >/dev/null
-    nohup dotnet "$run/sqlserver/SqlServerStandIn.dll" > "$run/sqlserver.log" 2>&1 &
+    nohup dotnet "$run/sqlserver/SqlServerStandIn.dll" < /dev/null > "$run/sqlserver.log" 2>&1 &
     echo $! > "$run/sqlserver.pid"
     wait_port 1433
 }
@@ -110,10 +110,10 @@ service pop3-login {
 }
 CONF
     mkdir -p "$run/dovecot-state"
-    dovecot -c "$run/dovecot.conf"
+    dovecot -c "$run/dovecot.conf" < /dev/null > "$run/dovecot.out" 2>&1
     wait_port 10143; wait_port 10110; wait_port 10993; wait_port 10995
     nohup runuser -u vmail -- /usr/bin/python3 "$root/stubs/smtp_server.py" "$run/mail/jan/Maildir" "$run/cert.pem" "$run/key.pem" jan tajne \
-        > "$run/smtp.log" 2>&1 &
+        < /dev/null > "$run/smtp.log" 2>&1 &
     echo $! > "$run/smtp.pid"
     wait_port 10025; wait_port 10465
 }

@@ -196,9 +196,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             DataTable o = Srodowisko.Sql("SELECT kod || ':' || id_obiektu || ':' || COALESCE(adresat, '') FROM zd_email_obiekty WHERE id_email = @id ORDER BY id_obiektu", "@id", id);
             Assert.Equal(new[] { "SPRAWA:12:", "KLIENT:34:", "ZADANIE:56:", "KONTRAHENT:78:piotr@localhost" }, o.Rows.Cast<DataRow>().Select(r => r[0].ToString()));
 
-            Srodowisko.Sql("DELETE FROM zd_ksiazka_adresowa WHERE id_obiektu > 900; INSERT INTO zd_ksiazka_adresowa VALUES (901, 'KONTRAHENT', 'Zofia', 'zofia@localhost', 1, 1), (902, 'KONTRAHENT', 'Obcy', 'obcy@localhost', 2, 1)");
+            Srodowisko.Sql("DELETE FROM zd_ksiazka_adresowa WHERE id_obiektu > 900; INSERT INTO zd_ksiazka_adresowa VALUES (901, 'KONTRAHENT', 'Zenon', 'zenon@localhost', 1, 1), (902, 'KONTRAHENT', 'Obcy', 'obcy@localhost', 2, 1)");
             DataTable k = ProceduryWbudowane.PobierzListeAdresowEMail();
-            Assert.Contains(k.Rows.Cast<DataRow>(), r => (int)r["ID_OBIEKTU"] == 901 && r["EMAIL"].ToString() == "zofia@localhost");
+            Assert.Contains(k.Rows.Cast<DataRow>(), r => (int)r["ID_OBIEKTU"] == 901 && r["EMAIL"].ToString() == "zenon@localhost");
             Assert.DoesNotContain(k.Rows.Cast<DataRow>(), r => (int)r["ID_OBIEKTU"] == 902);
         }
 

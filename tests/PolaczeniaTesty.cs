@@ -65,6 +65,10 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             }
             Assert.Null(imap.PolaczImap("localhost", "jan", "zle", 10143, "brak", "auto"));
             Assert.StartsWith("Ustanowienie połączenia nie było możliwe. Sprawdź ustawienia w konfiguracji.", imap.Komunikat);
+            // The failed login leaves the shared client free for the next connect.
+            Rebex.Net.Imap ponownie = imap.PolaczImap("localhost", "jan", "tajne", 10143, "brak", "auto");
+            Assert.NotNull(ponownie);
+            imap.RozlaczImap(ponownie);
         }
 
         [Fact]

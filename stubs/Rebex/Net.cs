@@ -345,7 +345,7 @@ namespace Rebex.Net
 
         public void Disconnect()
         {
-            if (klient.Inbox != null && klient.Inbox.IsOpen)
+            if (klient.IsAuthenticated && klient.Inbox != null && klient.Inbox.IsOpen)
                 klient.Inbox.Close(true);
             klient.Disconnect(true);
         }
