@@ -3,16 +3,20 @@
 # account, the SQL Server stand-in (127.0.0.1:1433), dovecot IMAP/POP3 (10143/10110, TLS 10993/10995)
 # and the aiosmtpd SMTP server (10025, TLS 10465) for user jan / tajne, with a self-signed
 # certificate trusted by Debian and Mono.
-#   stubs/services.sh start   (re)starts everything and resets the database and the mailbox
+#   stubs/services.sh start   (re)starts everything, keeping the database and the mailbox
+#   stubs/services.sh reset   the same with the schema, the local account and the mailbox made afresh
 #   stubs/services.sh stop
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 run="$root/.run"
 dovecot_base=/run/poczta-dovecot
+fresh=0
 
+# The services own fixed ports, so stop stops them whichever checkout started them.
 stop() {
-    for p in "$run"/*.pid; do [ -f "$p" ] && kill "$(cat "$p")" 2>/dev/null || true; rm -f "$p"; done
-    [ -f "$run/dovecot.conf" ] && dovecot -c "$run/dovecot.conf" stop 2>/dev/null || true
+    pkill -f 'stubs/smtp_server.py' || true
+    pkill -f 'SqlServerStandIn.dll' || true
+    [ -f "$dovecot_base/master.pid" ] && kill "$(cat "$dovecot_base/master.pid")" 2>/dev/null || true
     sleep 1
 }
 
@@ -43,6 +47,7 @@ postgres() {
     su postgres -c "psql -qtAc \"SELECT 1 FROM pg_database WHERE datname = 'poczta'\"" | grep -q 1 \
         || su postgres -c "createdb -O poczta poczta"
     export PGPASSWORD=poczta PGOPTIONS='-c client_min_messages=warning'
+    [ "$fresh" = 1 ] || [ -z "$(psql -qtAh localhost -U poczta poczta -c "SELECT to_regclass('zd_wersja')")" ] || return 0
     psql -qh localhost -U poczta poczta -v ON_ERROR_STOP=1 -f "$root/sql/schema.sql" >/dev/null
     # The local account (company 1, program 1, company account) and its default signature.
     psql -qh localhost -U poczta poczta -v ON_ERROR_STOP=1 >/dev/null <<'SQL'
@@ -60,12 +65,12 @@ SQL
 sqlserver() {
     dotnet build -c Release "$root/stubs/SqlServer/SqlServer.csproj" -o "$run/sqlserver" >/dev/null
     nohup dotnet "$run/sqlserver/SqlServerStandIn.dll" < /dev/null > "$run/sqlserver.log" 2>&1 &
-    echo $! > "$run/sqlserver.pid"
     wait_port 1433
 }
 
 mail() {
-    rm -rf "$run/mail"; mkdir -p "$run/mail/jan/Maildir"/{cur,new,tmp}; chown -R vmail:vmail "$run/mail"
+    [ "$fresh" = 1 ] && rm -rf "$run/mail"
+    mkdir -p "$run/mail/jan/Maildir"/{cur,new,tmp}; chown -R vmail:vmail "$run/mail"
     printf 'jan:{PLAIN}tajne::::::\n' > "$run/users"
     cat > "$run/dovecot.conf" <<CONF
 base_dir = $dovecot_base
@@ -114,12 +119,11 @@ CONF
     wait_port 10143; wait_port 10110; wait_port 10993; wait_port 10995
     nohup runuser -u vmail -- /usr/bin/python3 "$root/stubs/smtp_server.py" "$run/mail/jan/Maildir" "$run/cert.pem" "$run/key.pem" jan tajne \
         < /dev/null > "$run/smtp.log" 2>&1 &
-    echo $! > "$run/smtp.pid"
     wait_port 10025; wait_port 10465
 }
 
 case "${1:-start}" in
-    start) mkdir -p "$run"; stop; id vmail >/dev/null 2>&1 || useradd -r -M -s /usr/sbin/nologin vmail; certificate; postgres; sqlserver; mail; echo "services started" ;;
+    start|reset) [ "$1" = reset ] && fresh=1; mkdir -p "$run"; stop; id vmail >/dev/null 2>&1 || useradd -r -M -s /usr/sbin/nologin vmail; certificate; postgres; sqlserver; mail; echo "services started" ;;
     stop) stop; echo "services stopped" ;;
-    *) echo "usage: $0 start|stop" >&2; exit 2 ;;
+    *) echo "usage: $0 start|reset|stop" >&2; exit 2 ;;
 esac

@@ -4,7 +4,7 @@ set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 cd "$root"
 dotnet build Poczta.slnx -c Release -v quiet -nologo
-stubs/services.sh start
+stubs/services.sh reset
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 log=$(mktemp)
 set +e
