@@ -26,6 +26,23 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             return Srodowisko.Sql("SELECT id, temat, pop3_uniqueid, email_udw FROM zd_email WHERE id_folderu = 1 AND temat LIKE @p || '%' ORDER BY temat", "@p", przedrostek);
         }
 
+        /// <summary>
+        /// After the first run of messages 1 and 2: a second run stores nothing new and the mail
+        /// stays on the server; with Kasuj_Emaile a new message 3 is stored and deleted there.
+        /// </summary>
+        static void DrugiPrzebiegIKasowanie(string p)
+        {
+            Odbierz();
+            Assert.Equal(2, Odebrane(p).Rows.Count);
+            Assert.Equal(2, Srodowisko.Maile().Length);
+
+            Srodowisko.Sql("UPDATE zd_email_konfiguracja SET kasuj_emaile = true WHERE id = 1");
+            Srodowisko.Dostarcz(p + "3");
+            Odbierz();
+            Assert.Equal(3, Odebrane(p).Rows.Count);
+            Assert.Equal(new[] { p + "1", p + "2" }, Srodowisko.Maile().Select(f => Srodowisko.Wczytaj(f).Subject).OrderBy(s => s));
+        }
+
         [Fact]
         public void Imap_ZapisujeNoweRazIKasujeNaSerwerze()
         {
@@ -37,7 +54,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             DataTable dt = Odebrane(p);
             Assert.Equal(new[] { p + "1", p + "2" }, dt.Rows.Cast<DataRow>().Select(r => r["temat"].ToString()));
             Assert.All(dt.Rows.Cast<DataRow>(), r => Assert.NotEqual("", r["pop3_uniqueid"].ToString()));
-            // Not addressed to the account (To piotr, Cc jan): still tied to it only through To/Cc, so no Bcc slot.
+            // The account's address stands in To or Cc, so the Bcc slot stays empty.
             Assert.Equal(new[] { "", "" }, dt.Rows.Cast<DataRow>().Select(r => r["email_udw"].ToString()));
             DataTable adresy = Srodowisko.Sql("SELECT a.adres || ':' || i.pole FROM zd_email_intersekcja i JOIN zd_adres_email a ON a.id = i.id_adresu WHERE i.id_email = @id ORDER BY 1", "@id", dt.Rows[1]["id"]);
             Assert.Equal(new[] { "jan@localhost:Dw", "piotr@localhost:Do" }, adresy.Rows.Cast<DataRow>().Select(r => r[0].ToString()));
@@ -45,17 +62,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             Thread.Sleep(300);
             Assert.Equal(new[] { "A", "F", "B" }, Komunikaty.Pokazane());
 
-            // A second run stores nothing new; the mail stays on the server.
-            Odbierz();
-            Assert.Equal(2, Odebrane(p).Rows.Count);
-            Assert.Equal(2, Srodowisko.Maile().Length);
-
-            Srodowisko.Sql("UPDATE zd_email_konfiguracja SET kasuj_emaile = true WHERE id = 1");
-            Srodowisko.Dostarcz(p + "3");
-            Odbierz();
-            // Only the newly downloaded message is deleted on the server.
-            Assert.Equal(3, Odebrane(p).Rows.Count);
-            Assert.Equal(new[] { p + "1", p + "2" }, Srodowisko.Maile().Select(f => Srodowisko.Wczytaj(f).Subject).OrderBy(s => s));
+            DrugiPrzebiegIKasowanie(p);
         }
 
         [Fact]
@@ -71,16 +78,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             // Addressed to neither To nor Cc of the account: kept in the Bcc slot.
             Assert.Equal("jan@localhost", dt.Rows[1]["email_udw"]);
 
-            Odbierz();
-            Assert.Equal(2, Odebrane(p).Rows.Count);
-            Assert.Equal(2, Srodowisko.Maile().Length);
-
-            Srodowisko.Sql("UPDATE zd_email_konfiguracja SET kasuj_emaile = true WHERE id = 1");
-            Srodowisko.Dostarcz(p + "3");
-            Odbierz();
-            // Only the newly downloaded message is deleted on the server.
-            Assert.Equal(3, Odebrane(p).Rows.Count);
-            Assert.Equal(new[] { p + "1", p + "2" }, Srodowisko.Maile().Select(f => Srodowisko.Wczytaj(f).Subject).OrderBy(s => s));
+            DrugiPrzebiegIKasowanie(p);
         }
 
         [Fact]
