@@ -70,6 +70,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             Assert.Null(PasswordCoder.Szyfruj(""));
             Assert.Null(PasswordCoder.Odszyfruj(null));
             Assert.Equal("8.10.6", ProceduryWbudowane.ZwrocNrWersji());
+            Globalne.ConnectionString = Srodowisko.ConnectionString.Replace("Password=poczta", "Password=zle");
+            Assert.Contains("Login failed", Assert.Throws<System.Data.SqlClient.SqlException>(() => ProceduryWbudowane.ZwrocNrWersji()).Message);
+            Globalne.ConnectionString = Srodowisko.ConnectionString;
             Assert.Equal(new[] { "Received", "Sent", "Outbox", "Deleted" },
                          ProceduryWbudowane.PobierzFoldery(null, null, null, null, true).Rows.Cast<DataRow>().Select(r => r["KOD"].ToString()));
 
