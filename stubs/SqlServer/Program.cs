@@ -209,9 +209,7 @@ class Sesja
         }
         catch (Exception ex) when (ex is NpgsqlException || ex is InvalidOperationException || ex is FormatException)
         {
-            t = new Tokeny();
-            t.Blad(50000, ex.Message);
-            t.Done(DONE, DoneError, 0);
+            t = Tokeny.BladSql(ex.Message, DONE);
         }
         return t.ToArray();
     }
@@ -281,9 +279,7 @@ class Sesja
         }
         catch (Exception ex) when (ex is NpgsqlException || ex is InvalidOperationException || ex is FormatException)
         {
-            t = new Tokeny();
-            t.Blad(50000, ex.Message);
-            t.Done(DONEPROC, DoneError, 0);
+            t = Tokeny.BladSql(ex.Message, DONEPROC);
         }
         return t.ToArray();
     }
@@ -334,9 +330,7 @@ class Sesja
         }
         catch (Exception ex) when (ex is NpgsqlException || ex is FormatException)
         {
-            t = new Tokeny();
-            t.Blad(50000, ex.Message);
-            t.Done(DONE, DoneError, 0);
+            t = Tokeny.BladSql(ex.Message, DONE);
         }
         return t.ToArray();
     }
@@ -466,6 +460,15 @@ class Sesja
         public void UsVarChar(string s) { U16((ushort)s.Length); Bytes(Encoding.Unicode.GetBytes(s)); }
 
         public void Done(byte token, ushort status, long count) { B(token); U16(status); U16(0); I64(count); }
+
+        /// <summary>A response that is only the SQL error, ending the batch, RPC or bulk load.</summary>
+        public static Tokeny BladSql(string tekst, byte done)
+        {
+            var t = new Tokeny();
+            t.Blad(50000, tekst);
+            t.Done(done, DoneError, 0);
+            return t;
+        }
 
         public void Blad(int numer, string tekst, byte klasa = 16)
         {
