@@ -81,6 +81,22 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             DrugiPrzebiegIKasowanie(p);
         }
 
+        /// <summary>A "-2" left by a call that found no account does not keep a later receive waiting.</summary>
+        [Fact]
+        public void PoBrakuKonta_OdbiorKonczySieIZapisuje()
+        {
+            string p = "po braku konta " + System.Guid.NewGuid();
+            Srodowisko.Dostarcz(p);
+            Assert.Equal("-2", ePocztaExported.WyslijWTle(Srodowisko.Polaczenie, WysylkaTesty.SesjaZMailem("x"), "1", "1", "99", "U"));
+
+            string wynik = null;
+            Thread odbior = new Thread(() => wynik = Odbierz()) { IsBackground = true };
+            odbior.Start();
+            Assert.True(odbior.Join(60000), "OdbierzWTle did not return");
+            Assert.Equal("", wynik);
+            Assert.Equal(1, Odebrane(p).Rows.Count);
+        }
+
         [Fact]
         public void PustaSkrzynka_NicNieZapisuje()
         {

@@ -482,11 +482,11 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     using (OdbiorWTle ow = new OdbiorWTle(param1))
                     {
                         ow.PobierzEmaileBezWolaniaOkna();
+                        // A receive stores no single mail id: "" ends the wait whatever an earlier
+                        // call left in the shared ID_Maila.
+                        ID_Maila = "";
                         while (true)
                         {
-                            // Only reads the shared ID_Maila and never assigns it here, so the
-                            // loop ends only when something else sets it to a value other than
-                            // "-2".
                             if (ID_Maila != "-2")
                             {
                                 break;
