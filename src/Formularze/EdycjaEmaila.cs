@@ -61,7 +61,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Formularze
         /// </summary>
         private void UtworzKontrolki()
         {
-            Text = "Nowa wiadomość - e-Poczta Syvafen RALSAVEL";
+            Text = "Nowa wiadomość";
             ClientSize = new System.Drawing.Size(760, 520);
             StartPosition = FormStartPosition.CenterScreen;
 
