@@ -60,7 +60,8 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             Assert.Equal(new[] { "jan@localhost:Dw", "piotr@localhost:Do" }, adresy.Rows.Cast<DataRow>().Select(r => r[0].ToString()));
             Assert.Equal(0L, Srodowisko.Wartosc("SELECT count(*) FROM \"ZD_EMAIL_Pop3Id\""));
             Thread.Sleep(300);
-            Assert.Equal(new[] { "A", "F", "B" }, Komunikaty.Pokazane());
+            // The background receive shows no message box when all goes well.
+            Assert.Empty(Komunikaty.Pokazane());
 
             DrugiPrzebiegIKasowanie(p);
         }

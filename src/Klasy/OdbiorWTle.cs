@@ -70,8 +70,6 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
             Pop3 Pop3Server = null;
             Imap ImapServer = null;
 
-            MessageBox.Show("F");
-
             try
             {
                 // The != null check is redundant with == false on a bool?, but it documents that

@@ -298,7 +298,6 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
             {
                 string msg = "Wystąpił błąd: " + ex.ToString();
                 XtraMessageBox.Show(msg, "Komunikat e-Poczta Syvafen RALSAVEL", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                System.Windows.Forms.MessageBox.Show(msg, "Komunikat e-Poczta Syvafen RALSAVEL", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 return "-1";
             }
         }
@@ -374,9 +373,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                         Globalne.dictIdKod.Add(Globalne.ds.Tables[0].Rows[i]["KOD"].ToString(), Int32.Parse(Globalne.ds.Tables[0].Rows[i]["ID_FOLDERU"].ToString()));
                         Globalne.dictIdNazwa.Add(Int32.Parse(Globalne.ds.Tables[0].Rows[i]["ID_FOLDERU"].ToString()), Globalne.ds.Tables[0].Rows[i]["NAZWA_FOLDERU"].ToString());
                     }
-                    System.Windows.Forms.MessageBox.Show("A");
                     UruchomOdbiorEmailiWTle(IdSesji);
-                    System.Windows.Forms.MessageBox.Show("B");
                 }
                 else
                 {
