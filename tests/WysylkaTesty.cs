@@ -71,6 +71,53 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
                 "Należy podać co najmniej jeden adres odbiorcy wiadomości." }, Komunikaty.Pokazane());
         }
 
+        /// <summary>
+        /// A database write that fails after the send, or a session attachment that is gone, ends
+        /// the send with "-1" and a message, not with a wait or the last call's id; the next send
+        /// goes through.
+        /// </summary>
+        [Fact]
+        public void WyslijWTle_BladWTrakcieWysylki_MinusJeden()
+        {
+            string wynik = null;
+            Srodowisko.Sql("REVOKE INSERT ON zd_email FROM poczta");
+            try
+            {
+                Thread wysylka = new Thread(() => wynik = ePocztaExported.WyslijWTle(Srodowisko.Polaczenie, SesjaZMailem("Błąd zapisu"), "1", "1", "1", "F")) { IsBackground = true };
+                wysylka.Start();
+                Assert.True(wysylka.Join(60000), "WyslijWTle did not return");
+            }
+            finally { Srodowisko.Sql("GRANT INSERT ON zd_email TO poczta"); }
+            Assert.Equal("-1", wynik);
+            Assert.False(Watki.WatekWysylajacyJestUruchomiony);
+            Thread.Sleep(300);
+            Assert.StartsWith("Wystąpił błąd w trakcie wysyłania wiadomości: ", Komunikaty.Pokazane().Single());
+
+            Assert.Equal(2, Mail(ePocztaExported.WyslijWTle(Srodowisko.Polaczenie, SesjaZMailem("Po błędzie"), "1", "1", "1", "F"))["id_folderu"]);
+            string bezPliku = Srodowisko.NowaSesja("do", "jan@localhost", "temat", "Bez pliku", "tresc", "<html><body></body></html>", "zalacznik", "/tmp/nie-ma-" + Guid.NewGuid() + ".txt");
+            Assert.Equal("-1", ePocztaExported.WyslijWTle(Srodowisko.Polaczenie, bezPliku, "1", "1", "1", "F"));
+        }
+
+        /// <summary>Two background sends at the same time: each sends, stores and links its own mail.</summary>
+        [Fact]
+        public void DwieWysylkiNaraz_KazdaZapisujeSwojegoMaila()
+        {
+            Srodowisko.UstawKonto();
+            string p = Guid.NewGuid().ToString();
+            WysylkaWTle[] wysylki = new[] { "21", "22" }.Select(sprawa => new WysylkaWTle(Srodowisko.NowaSesja("do", "anna@localhost", "temat", sprawa + " " + p,
+                "tresc", "<html><body><p>" + sprawa + "</p></body></html>", "SPRAWA", sprawa))).ToArray();
+            Thread[] watki = wysylki.Select(w => new Thread(w.WyslijEMailBezWolaniaOkna)).ToArray();
+            foreach (Thread t in watki) t.Start();
+            foreach (Thread t in watki) t.Join();
+            for (int i = 0; i < 300 && (wysylki.Any(w => w.ID_Maila == "-2") || Watki.WatekWysylajacyJestUruchomiony); i++) Thread.Sleep(100);
+
+            Assert.DoesNotContain("-2", wysylki.Select(w => w.ID_Maila));
+            Assert.Equal(new[] { "21 " + p, "22 " + p }, wysylki.Select(w => Mail(w.ID_Maila)["temat"].ToString()));
+            Assert.Equal(new object[] { "SPRAWA:21", "SPRAWA:22" },
+                         wysylki.Select(w => Srodowisko.Wartosc("SELECT kod || ':' || id_obiektu FROM zd_email_obiekty WHERE id_email = @id", "@id", int.Parse(w.ID_Maila))));
+            Assert.Equal(2, Srodowisko.Maile().Length);
+        }
+
         [Fact]
         public void WyslijWTle_BezSerweraSmtpZapisujeWDoWyslania()
         {

@@ -180,10 +180,11 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                 }
 
                 NowyEmail.UstawEmailPriority(MailKreator.enumPriorytet.Wysoki);
-                // The worker is started before the message is enqueued. Its loop spins until the
-                // queue is non-empty and no send thread is marked running.
+                // The worker is started before the message is enqueued. Its loop spins until this
+                // message is first in the queue and no send thread is marked running.
                 backgroundWorker1.RunWorkerAsync();
-                Globalne.qKolejkaWysylajaca.Enqueue(NowyEmail);
+                lock (Globalne.qKolejkaWysylajaca)
+                    Globalne.qKolejkaWysylajaca.Enqueue(NowyEmail);
             }
             else
             {
@@ -196,7 +197,8 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
         /// <summary>
         /// Busy-waits with no sleep. It keeps polling until Wyslij cancels the worker after a
-        /// drain.
+        /// drain. The check and the drain hold the queue's lock, so only one instance drains at a
+        /// time, and only once its own message is first in the queue.
         /// </summary>
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -205,15 +207,37 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
             while (!worker.CancellationPending)
             {
                 if (!Watki.WatekWysylajacyJestUruchomiony && Globalne.qKolejkaWysylajaca.Count > 0)
-                    Wyslij();
+                    lock (Globalne.qKolejkaWysylajaca)
+                        if (!Watki.WatekWysylajacyJestUruchomiony && Globalne.qKolejkaWysylajaca.Count > 0 && Globalne.qKolejkaWysylajaca.Peek() == NowyEmail)
+                        {
+                            try
+                            {
+                                Wyslij();
+                            }
+                            catch (Exception ex)
+                            {
+                                // A send or a database write that throws ends the drain: the
+                                // connection is closed, the flag cleared and the caller's wait
+                                // ended with "-1", the exception marker.
+                                AutSmtp.Instance.RozlaczSmtp(AutSmtp.SmtpServer);
+                                // A message the error left first in the queue leaves it too, so
+                                // it does not hold up the messages behind it.
+                                if (Globalne.qKolejkaWysylajaca.Count > 0 && Globalne.qKolejkaWysylajaca.Peek() == NowyEmail)
+                                    Globalne.qKolejkaWysylajaca.Dequeue();
+                                backgroundWorker1.CancelAsync();
+                                Watki.WatekWysylajacyJestUruchomiony = false;
+                                ID_Maila = "-1";
+                                XtraMessageBox.Show("Wystąpił błąd w trakcie wysyłania wiadomości: " + ex.Message, "Komunikat e-Poczta Syvafen RALSAVEL", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            }
+                        }
             }
         }
 
         /// <summary>
-        /// Drains the whole global queue over one SMTP connection and stores each message as
-        /// "Sent". If the connection fails, only one message is taken from the queue and stored as
-        /// "Outbox"; the rest stay queued. The running flag keeps other loops from starting a
-        /// second drain.
+        /// Sends this instance's message, first in the global queue, over one SMTP connection and
+        /// stores it as "Sent". If the connection fails, it is taken from the queue and stored as
+        /// "Outbox". The messages of other instances stay queued for their own drains. The running
+        /// flag keeps other loops from starting a second drain.
         /// </summary>
         public void Wyslij()
         {
@@ -267,11 +291,13 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     if (id_maila != null)
                         UzupelnijObiektOAdresatowZKsiazkiSyvafen(id_maila);
 
-                } while (Globalne.qKolejkaWysylajaca.Count != 0);
+                    // Ends once this instance's message is stored (ID_Maila is set above), so the
+                    // messages queued behind it keep their own instance's session and id.
+                } while (ID_Maila == "-2" && Globalne.qKolejkaWysylajaca.Count != 0);
 
 
-               // Reached only after the queue is empty. The while condition is checked after each
-               // dequeue, so the queue must hold at least one message on entry or Dequeue throws.
+               // Reached once this instance's message is stored. The queue must hold at least one
+               // message on entry or Dequeue throws.
                AutSmtp.Instance.RozlaczSmtp(smtpServer, true);
             }
             else                                                                                // nie udało się połączyć. Zapisz do wysyłki

@@ -436,6 +436,8 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
             }
             catch (Exception ex)
             {
+                // "-1" marks the exception, so the last call's id is not reported for this one.
+                ID_Maila = "-1";
                 string msg = "Wystąpił błąd w metodzie PokazOknoWysylki:" + ex.Message;
                 XtraMessageBox.Show(msg, "Komunikat e-Poczta Syvafen RALSAVEL", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
@@ -524,6 +526,8 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                 }
                 catch (Exception ex)
                 {
+                    // "-1" marks the exception, so the last call's id is not reported for this one.
+                    ID_Maila = "-1";
                     string msg = "Wystąpił błąd w metodzie PokazOknoWysylki:" + ex.Message;
                     XtraMessageBox.Show(msg, "Komunikat e-Poczta Syvafen RALSAVEL", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 }
