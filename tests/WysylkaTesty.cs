@@ -36,7 +36,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             Rebex.Mail.MailMessage m = Srodowisko.Wczytaj(Srodowisko.Maile().Single());
             Assert.Equal("Oferta w tle", m.Subject);
             Assert.Equal("jan@localhost, anna@localhost", m.To.ToString());
-            Assert.Contains("<p><html><body><p>Treść Oferta w tle</p></body></html><br></p>\n<p class=", m.BodyHtml);
+            Assert.Contains("<body>\n<p><html><body><p>Treść Oferta w tle</p></body></html><br></p><p class=", m.BodyHtml);
             Assert.Equal("oferta.txt", m.Attachments.Single().FileName);
             DataRow r = Mail(id);
             Assert.Equal(2, r["id_folderu"]);
@@ -69,6 +69,31 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
                 "Wersja bazy i wersja programu różnią się." + Environment.NewLine + "Wersja programu: 8.10.6" + Environment.NewLine + "Wersja bazy: 8.10.5",
                 "Konto użytkownika nie zostało zdefiniowane w programie e-Poczta RALSAVEL.",
                 "Należy podać co najmniej jeden adres odbiorcy wiadomości." }, Komunikaty.Pokazane());
+        }
+
+        /// <summary>
+        /// The body goes just before the signature's first paragraph, also with no line break
+        /// after &lt;body&gt;, and before the whole signature when it has no such paragraph.
+        /// </summary>
+        [Fact]
+        public void WyslijWTle_TrescPrzedPodpisem()
+        {
+            string domyslny = (string)Srodowisko.Wartosc("SELECT podpis FROM zd_email_podpis WHERE podpis_domyslny");
+            try
+            {
+                foreach (var przypadek in new[] {
+                    new { podpis = "<html><body><p class=\"s\">Jan</p></body></html>", oczekiwany = "<html><body><p>#<br></p><p class=\"s\">Jan</p>" },
+                    new { podpis = "<html><body>Jan</body></html>", oczekiwany = "<p>#<br></p><html><body>Jan" } })
+                {
+                    Srodowisko.OproznijSkrzynke();
+                    Srodowisko.Sql("UPDATE zd_email_podpis SET podpis = @p WHERE podpis_domyslny", "@p", przypadek.podpis);
+                    string tresc = "<html><body><p>Treść</p></body></html>";
+                    ePocztaExported.WyslijWTle(Srodowisko.Polaczenie, Srodowisko.NowaSesja("do", "jan@localhost", "temat", "Podpis", "tresc", tresc), "1", "1", "1", "F");
+                    Assert.Contains(przypadek.oczekiwany.Replace("#", tresc), Srodowisko.Wczytaj(Srodowisko.Maile().Single()).BodyHtml);
+                }
+            }
+            finally { Srodowisko.Sql("UPDATE zd_email_podpis SET podpis = @p WHERE podpis_domyslny", "@p", domyslny); }
+            Assert.Empty(Komunikaty.Pokazane());
         }
 
         /// <summary>

@@ -99,17 +99,14 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     {
                         DataTable dtPodpis = ProceduryWbudowane.PobierzSzczegolyPodpisu(iPodpisId.Value);
 
-                        if (dtPodpis != null)
+                        if (dtPodpis != null && dtPodpis.Rows.Count > 0)
                         {
-                            // Only the first row of the signature table is used, and it must
-                            // contain "<p class=".
+                            // Only the first row of the signature table is used.
                             string msg = dtPodpis.Rows[0]["Podpis"].ToString();
                             int index = dtPodpis.Rows[0]["Podpis"].ToString().IndexOf("<p class=");
-                            // The body paragraph is inserted one character before the first "<p
-                            // class=" of the signature. For example, with "<p class=" at index 10
-                            // the text goes in at index 9. If the marker is missing, IndexOf
-                            // returns -1 and Insert gets -2, which throws.
-                            msg = msg.Insert(index - 1, "<p>" + Tresc + "<br></p>");
+                            // The body paragraph is inserted just before the first "<p class=" of
+                            // the signature, or at its start when the signature has none.
+                            msg = msg.Insert(Math.Max(index, 0), "<p>" + Tresc + "<br></p>");
 
                             if (WyslijWtle)
                                 Tresc = msg;
@@ -151,11 +148,10 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                 if (EmailDo.Length > 0 && EmailDo[EmailDo.Length - 1] == ';')
                     EmailDo = EmailDo.Substring(0, EmailDo.Length - 1);
 
-                // The split only happens when ';' is after the first character. A leading ';'
-                // sends the whole string as a single address.
-                if (EmailDo.IndexOf(";") > 0)
+                // Empty entries, such as one before a leading ';', are skipped.
+                if (EmailDo.IndexOf(";") >= 0)
                 {
-                    string[] arrEmails = EmailDo.Split(new char[] { ';' });
+                    string[] arrEmails = EmailDo.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string eml in arrEmails)
                         NowyEmail.UstawTo(eml);
                 }
