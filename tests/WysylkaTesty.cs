@@ -167,12 +167,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             Assert.Equal(new[] { "Wiadomość zostanie wysłana bez tematu." }, Komunikaty.Pokazane());
         }
 
-        [Fact]
-        public void Watki_WatekWysylajacyWysylaKolejke()
+        static void WyslijKolejke(params string[] tematy)
         {
-            Srodowisko.UstawKonto();
-            string przebieg = Guid.NewGuid().ToString();
-            foreach (string temat in new[] { "Kolejka 1 " + przebieg, "Kolejka 2 " + przebieg })
+            foreach (string temat in tematy)
             {
                 MailKreator mk = new MailKreator();
                 mk.UstawFrom("jan@localhost");
@@ -183,10 +180,28 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             }
             Watki.UruchomWatekWysylajacy();
             for (int i = 0; i < 100 && Watki.WatekWysylajacyJestUruchomiony; i++) Thread.Sleep(100);
+        }
+
+        [Fact]
+        public void Watki_WatekWysylajacyWysylaKolejke()
+        {
+            Srodowisko.UstawKonto();
+            string przebieg = Guid.NewGuid().ToString();
+            WyslijKolejke("Kolejka 1 " + przebieg, "Kolejka 2 " + przebieg);
 
             Assert.Empty(Globalne.qKolejkaWysylajaca);
             Assert.Equal(2, Srodowisko.Maile().Length);
             Assert.Equal(2L, Srodowisko.Wartosc("SELECT count(*) FROM zd_email WHERE temat LIKE '%' || @p AND id_folderu = 2 AND email_wyslany", "@p", przebieg));
+
+            // A database write that fails ends the thread with a message and releases the flag,
+            // so the next start sends.
+            Srodowisko.Sql("REVOKE INSERT ON zd_email FROM poczta");
+            try { WyslijKolejke("Błąd " + przebieg); }
+            finally { Srodowisko.Sql("GRANT INSERT ON zd_email TO poczta"); }
+            Assert.False(Watki.WatekWysylajacyJestUruchomiony);
+            Assert.StartsWith("Wystąpił błąd w trakcie wysyłania wiadomości: ", Komunikaty.Pokazane().Single());
+            WyslijKolejke("Po błędzie " + przebieg);
+            Assert.Equal(3L, Srodowisko.Wartosc("SELECT count(*) FROM zd_email WHERE temat LIKE '%' || @p AND id_folderu = 2", "@p", przebieg));
         }
 
         [Fact]

@@ -80,32 +80,42 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
             if (SmtpWysylajace != null)
             {
-                // do-while dequeues before testing Count, so the queue must hold at least one item
-                // when the thread starts, or Dequeue throws.
-                do
+                try
                 {
-                    mk = Globalne.qKolejkaWysylajaca.Dequeue();
-                    smail = new SmtpEmail();
-                    phpemail = new Rebex.Mail.MailMessage();
-                    // The instance created just above is discarded; the message comes from the
-                    // MailKreator.
-                    phpemail = mk.GetMailMessage();
+                    // do-while dequeues before testing Count, so the queue must hold at least one item
+                    // when the thread starts, or Dequeue throws.
+                    do
+                    {
+                        mk = Globalne.qKolejkaWysylajaca.Dequeue();
+                        smail = new SmtpEmail();
+                        phpemail = new Rebex.Mail.MailMessage();
+                        // The instance created just above is discarded; the message comes from the
+                        // MailKreator.
+                        phpemail = mk.GetMailMessage();
 
 
-                    // The bool result is ignored, so a message rejected by the server is still
-                    // recorded below as sent.
-                    smail.Wyslij(SmtpWysylajace, phpemail, Globalne.IdKonfiguracji.Value);
+                        // The bool result is ignored, so a message rejected by the server is still
+                        // recorded below as sent.
+                        smail.Wyslij(SmtpWysylajace, phpemail, Globalne.IdKonfiguracji.Value);
 
-                    // ToByteArray serialises the whole message twice here; the raw MIME is stored
-                    // as UTF-8 text, which changes bytes of non-UTF-8 parts.
-                    ProceduryWbudowane.DodajEmaila(phpemail.To.ToString(), phpemail.CC.ToString(), phpemail.From.ToString(), phpemail.Bcc.ToString(), phpemail.BodyHtml, DateTime.Parse(phpemail.Date.ToString()), phpemail.Attachments.Count, mk.Potwierdzenie(), mk.PobierzPriorytet(phpemail), phpemail.Subject, phpemail.InReplyTo.ToString(), phpemail.MessageId.Id.ToString(), null, true, false, true, Encoding.UTF8.GetString(phpemail.ToByteArray(), 0, phpemail.ToByteArray().Length), 2);
+                        // ToByteArray serialises the whole message twice here; the raw MIME is stored
+                        // as UTF-8 text, which changes bytes of non-UTF-8 parts.
+                        ProceduryWbudowane.DodajEmaila(phpemail.To.ToString(), phpemail.CC.ToString(), phpemail.From.ToString(), phpemail.Bcc.ToString(), phpemail.BodyHtml, DateTime.Parse(phpemail.Date.ToString()), phpemail.Attachments.Count, mk.Potwierdzenie(), mk.PobierzPriorytet(phpemail), phpemail.Subject, phpemail.InReplyTo.ToString(), phpemail.MessageId.Id.ToString(), null, true, false, true, Encoding.UTF8.GetString(phpemail.ToByteArray(), 0, phpemail.ToByteArray().Length), 2);
+                    }
+                    while (Globalne.qKolejkaWysylajaca.Count != 0);
                 }
-                while (Globalne.qKolejkaWysylajaca.Count != 0);
+                catch (Exception ex)
+                {
+                    // A send or a database write that throws ends the loop; the messages after
+                    // it stay queued, and the connection and the flag are released below.
+                    XtraMessageBox.Show("Wystąpił błąd w trakcie wysyłania wiadomości: " + ex.Message, "Komunikat e-Poczta Syvafen RALSAVEL", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
 
                 AutSmtp.Instance.RozlaczSmtp(SmtpWysylajace);
             }
 
-            // Cleared on both paths so a later call can start a new sending thread.
+            // Cleared on both paths, also after an error, so a later call can start a new sending
+            // thread.
             WatekWysylajacyJestUruchomiony = false;
         }
     }
