@@ -69,6 +69,14 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             Rebex.Net.Imap ponownie = imap.PolaczImap("localhost", "jan", "tajne", 10143, "brak", "auto");
             Assert.NotNull(ponownie);
             imap.RozlaczImap(ponownie);
+            // So does a failed login in the basic and the enum overload, which says why.
+            Assert.Null(imap.PolaczImap("localhost", "jan", "zle", 10143));
+            Assert.StartsWith("Wystapił błąd w trakcie próby łączenia lub autoryzacji użytkownika: ", imap.Komunikat);
+            Assert.NotNull(ponownie = imap.PolaczImap("localhost", "jan", "tajne", 10143, AutImap.Ssl.Brak));
+            imap.RozlaczImap(ponownie);
+            Assert.Null(imap.PolaczImap("localhost", "jan", "zle", 10143, AutImap.Ssl.Brak));
+            Assert.NotNull(ponownie = imap.PolaczImap("localhost", "jan", "tajne", 10143));
+            imap.RozlaczImap(ponownie);
         }
 
         [Fact]
@@ -94,6 +102,10 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             }
             Assert.Null(pop3.PolaczPop3("localhost", "jan", "zle", 10110, "brak", "auto"));
             Assert.StartsWith("Ustanowienie połączenia nie było możliwe. Sprawdź ustawienia w konfiguracji.", pop3.Komunikat);
+            // A failed login in the enum overload leaves the shared client free for the next connect.
+            Assert.Null(pop3.PolaczPop3("localhost", "jan", "zle", 10110, AutPop3.Ssl.Brak));
+            Assert.NotNull(p = pop3.PolaczPop3("localhost", "jan", "tajne", 10110, AutPop3.Ssl.Brak));
+            pop3.RozlaczPop3(p);
         }
     }
 }

@@ -86,10 +86,13 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 		{
 			try
 			{
-				// Handlers are added again on every call while debug is on, so each connect
-				// attempt adds one more copy of the console output.
+				// Handlers are removed before they are added, so repeated connects on the shared
+				// client print each event once.
 				if (bDebugCommand)
 				{
+					ImapServer.ResponseRead -= ImapServer_ResponseRead;
+					ImapServer.CommandSent -= Imap_CommandSent;
+					ImapServer.TransferProgress -= Imap_Transfer;
 					ImapServer.ResponseRead += ImapServer_ResponseRead;
 					ImapServer.CommandSent += Imap_CommandSent;
 					ImapServer.TransferProgress += Imap_Transfer;
@@ -100,8 +103,12 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
 				return ImapServer;
 			}
-			catch
+			catch (Exception msg)
 			{
+				Komunikat = "Wystapił błąd w trakcie próby łączenia lub autoryzacji użytkownika: " + msg.Message;
+				// The shared client is disconnected so that the next call does not find it
+				// half-open.
+				RozlaczImap(ImapServer);
 				return null;
 			}
 		}
@@ -112,6 +119,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 			{
 				if (bDebugCommand)
 				{
+					ImapServer.ResponseRead -= ImapServer_ResponseRead;
+					ImapServer.CommandSent -= Imap_CommandSent;
+					ImapServer.TransferProgress -= Imap_Transfer;
 					ImapServer.ResponseRead += ImapServer_ResponseRead;
 					ImapServer.CommandSent += Imap_CommandSent;
 					ImapServer.TransferProgress += Imap_Transfer;
@@ -137,6 +147,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 			catch (Exception msg)
 			{
 				Komunikat = "Wystapił błąd w trakcie próby łączenia lub autoryzacji użytkownika: " + msg.Message;
+				RozlaczImap(ImapServer);
 
 				return null;
 			}
@@ -148,6 +159,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
             {
                 if (bDebugCommand)
                 {
+                    ImapServer.ResponseRead -= ImapServer_ResponseRead;
+                    ImapServer.CommandSent -= Imap_CommandSent;
+                    ImapServer.TransferProgress -= Imap_Transfer;
                     ImapServer.ResponseRead += ImapServer_ResponseRead;
                     ImapServer.CommandSent += Imap_CommandSent;
                     ImapServer.TransferProgress += Imap_Transfer;
@@ -401,6 +415,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 			{
 				if (bDebugCommand)
 				{
+					Pop3Server.ResponseRead -= Pop3Server_ResponseRead;
+					Pop3Server.CommandSent -= Pop3_CommandSent;
+					Pop3Server.TransferProgress -= Pop3_Transfer;
 					Pop3Server.ResponseRead += Pop3Server_ResponseRead;
 					Pop3Server.CommandSent += Pop3_CommandSent;
 					Pop3Server.TransferProgress += Pop3_Transfer;
@@ -424,9 +441,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 			catch (Exception msg)
 			{
 				Komunikat = "Wystapił błąd w trakcie próby łączenia lub autoryzacji użytkownika: " + msg.Message;
-				// Disconnect here is not guarded, so it can throw out of the catch block when the
-				// connection never opened.
-				Pop3Server.Disconnect();
+				// RozlaczPop3 disconnects only a connected client and swallows its errors, so a
+				// connection that never opened still ends in null.
+				RozlaczPop3(Pop3Server);
 				return null;
 			}
 		}
@@ -437,6 +454,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 			{
 				if (bDebugCommand)
 				{
+					Pop3Server.ResponseRead -= Pop3Server_ResponseRead;
+					Pop3Server.CommandSent -= Pop3_CommandSent;
+					Pop3Server.TransferProgress -= Pop3_Transfer;
 					Pop3Server.ResponseRead += Pop3Server_ResponseRead;
 					Pop3Server.CommandSent += Pop3_CommandSent;
 					Pop3Server.TransferProgress += Pop3_Transfer;
@@ -461,6 +481,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 			catch (Exception msg)
 			{
 				Komunikat = "Wystapił błąd w trakcie próby łączenia lub autoryzacji użytkownika: " + msg.Message;
+				RozlaczPop3(Pop3Server);
 				return null;
 			}
 		}
@@ -481,6 +502,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
             {
                 if (bDebugCommand)
                 {
+                    Pop3Server.ResponseRead -= Pop3Server_ResponseRead;
+                    Pop3Server.CommandSent -= Pop3_CommandSent;
+                    Pop3Server.TransferProgress -= Pop3_Transfer;
                     Pop3Server.ResponseRead += Pop3Server_ResponseRead;
                     Pop3Server.CommandSent += Pop3_CommandSent;
                     Pop3Server.TransferProgress += Pop3_Transfer;
