@@ -92,7 +92,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
         }
 
         [Fact]
-        public void Pop3Email_PobieraWszystkieAlboStarszeOdZnanegoUid()
+        public void Pop3Email_PobieraWszystkieAlboNowszeOdZnanegoUid()
         {
             foreach (string t in new[] { "p1", "p2", "p3" }) Srodowisko.Dostarcz(t);
             Rebex.Net.Pop3 pop3 = AutPop3.Instance.PolaczPop3("localhost", "jan", "tajne", 10110, "brak", "auto");
@@ -102,9 +102,11 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
                 Assert.Equal(new[] { "p1", "p2", "p3" }, p.PobierzEmaile(pop3, false, 1, null, null).Select(m => m.Subject));
                 Assert.Equal(3, p.Pop3List.Count);
 
-                // With the UID of message 3 the messages below it come, newest first.
-                string uid3 = p.Pop3List[2];
-                Assert.Equal(new[] { "p2", "p1" }, new Pop3Email().PobierzEmaile(pop3, false, 1, uid3, null).Select(m => m.Subject));
+                // With the UID of message 1 the messages after it come, oldest first; a UID no
+                // longer on the server, older than every message by date, gives them all.
+                string uid1 = p.Pop3List[0];
+                Assert.Equal(new[] { "p2", "p3" }, new Pop3Email().PobierzEmaile(pop3, false, 1, uid1, null).Select(m => m.Subject));
+                Assert.Equal(new[] { "p1", "p2", "p3" }, new Pop3Email().PobierzEmaile(pop3, false, 1, "usuniety", DateTime.MinValue).Select(m => m.Subject));
                 Assert.Null(new Pop3Email().PobierzEmaile(pop3, false, 0, null, null));
             }
             finally { AutPop3.Instance.RozlaczPop3(pop3); }

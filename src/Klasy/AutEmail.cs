@@ -831,11 +831,11 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
         /// </summary>
         public List<MailMessage> PobierzEmaile(Pop3 Pop3Server, bool bSkasuj, int IdKonf, String strUniqueId, DateTime? dTempDate)
         {
+            List<MailMessage> ltPop3 = new List<MailMessage>();
             try
             {
                 if (IdKonf > 0 && Pop3Server != null)
                 {
-                    List<MailMessage> ltPop3 = new List<MailMessage>();
                     int iPop3Liczba = 0;
 
                     //Ilość wiadomości powinna zwrócić ilość jako INT
@@ -858,12 +858,11 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                         if (iLicznikWiadomosci == 0)
                         {
                             //Szukaj w pętli do tyłu daty porównania z datą:
-                            for (var i = iPop3Liczba - 1; i >= 0; i--)
+                            for (var i = iPop3Liczba; i >= 1; i--)
                             {
-                                // Sequence numbers here run from iPop3Liczba - 1 down to 0, so the
-                                // newest message is never checked here. A null dTempDate makes the
-                                // comparison false, so nothing matches and iLicznikWiadomosci
-                                // stays 0.
+                                // Sequence numbers run from the newest, iPop3Liczba, down to 1. A
+                                // null dTempDate makes the comparison false, so nothing matches
+                                // and iLicznikWiadomosci stays 0.
                                 if (Pop3Server.GetMailMessage(i).Date.UniversalTime <= dTempDate)
                                 {
                                     iLicznikWiadomosci = i;
@@ -874,11 +873,11 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
                         int iTempPobrane = 0;
 
-                        // Messages are taken from just below the found sequence number down to 1,
-                        // newest first. Example: the UID is found at 7, so messages 6,5,4,3,2,1
-                        // are fetched. The found message itself is not included. When the counter
-                        // is 0 or 1, the loop body never runs.
-                        for (var i = iLicznikWiadomosci - 1; i >= 1; i--)
+                        // Messages are taken from just after the found sequence number up to the
+                        // newest, oldest first. Example: the UID is found at 7 of 9, so messages 8
+                        // and 9 are fetched. The found message itself is not included. When the
+                        // counter is 0, every message is new.
+                        for (var i = iLicznikWiadomosci + 1; i <= iPop3Liczba; i++)
                         {
                             MailMessage msgPop3 = Pop3Server.GetMailMessage(i);
 
@@ -933,7 +932,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
             }
             catch
             {
-                return null;
+                // The messages fetched before the error, some of them perhaps marked for deletion,
+                // still go to the caller.
+                return ltPop3.Count == 0 ? null : ltPop3;
             }
         }
     }
