@@ -76,7 +76,10 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             Assert.Equal(new[] { "Received", "Sent", "Outbox", "Deleted" },
                          ProceduryWbudowane.PobierzFoldery(null, null, null, null, true).Rows.Cast<DataRow>().Select(r => r["KOD"].ToString()));
 
-            DostepDoBazy.CreateInstance(Srodowisko.ConnectionString);
+            // A password may hold '=', and keys may stand between spaces.
+            new DostepDoBazy("Data Source=localhost;User Id=poczta;Password=a=b;Initial Catalog=poczta");
+            Assert.Equal("a=b", Globalne.Haslo);
+            DostepDoBazy.CreateInstance("Data Source = localhost; User Id = poczta; Password = poczta; Initial Catalog = poczta");
             using (var cnn = DostepDoBazy.GetInstance().PobierzPolaczenieSql())
             {
                 cnn.Open();

@@ -725,21 +725,21 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
         public DostepDoBazy(String strConn)
         {
-            // Pairs are split on ';' and then '='. Any segment that does not have exactly one '='
-            // is dropped, so a password that contains '=' or ';' is lost and the indexer below
-            // then throws KeyNotFoundException. A repeated key makes Add throw.
+            // Pairs are split on ';' and then on the first '=', so a value may hold '='. A segment
+            // without '=' is dropped, and a password that contains ';' is lost, so the indexer
+            // below then throws KeyNotFoundException. A repeated key makes Add throw.
             String[] strList = strConn.Split(';');
             Dictionary<String, String> dicDane = new Dictionary<String, String>();
 
             foreach (string strKey in strList)
             {
-                String[] strTemp = strKey.Split('=');
+                String[] strTemp = strKey.Split(new char[] { '=' }, 2);
 
                 if (strTemp.Length == 2)
-                    dicDane.Add(strTemp[0].ToLower(), strTemp[1]);
+                    dicDane.Add(strTemp[0].Trim().ToLower(), strTemp[1].Trim());
             }
 
-            // Keys are matched in lower case, with their spaces as written. "user id", "password",
+            // Keys are matched in lower case, without surrounding spaces. "user id", "password",
             // "data source" and "initial catalog" must all be present. Other spellings such as
             // "server" or "uid" are not recognised.
             Globalne.NazwaUzytkownikaDb = SqlConnBuild.UserID = dicDane["user id"];
