@@ -128,6 +128,24 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
             using (System.Drawing.Image img = System.Drawing.Image.FromFile(sciezka))
                 Assert.Equal(System.Drawing.Imaging.ImageFormat.Png, img.RawFormat);
 
+            // An http image is downloaded under its own name, which the returned path ends in.
+            System.Net.HttpListener http = new System.Net.HttpListener();
+            http.Prefixes.Add("http://localhost:10080/");
+            http.Start();
+            http.BeginGetContext(wynikHttp =>
+            {
+                System.Net.HttpListenerContext ctx = http.EndGetContext(wynikHttp);
+                ctx.Response.OutputStream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                ctx.Response.Close();
+            }, null);
+            try
+            {
+                sciezka = Utils.ZapiszObrazek(katalog, "logo", "http://localhost:10080/obrazki/logo.gif");
+                Assert.Equal(katalog + "\\logo.gif", sciezka);
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(sciezka));
+            }
+            finally { http.Close(); }
+
             string podpis = "<html><head><style type=\"text/css\">p.s{}</style></head><body>\n<p class=\"s\">Jan</p></body></html>";
             string wynik = Utils.DodajDomyslnyPodpis(podpis, "<html><body><p>Treść</p></body></html>");
             Assert.Equal("<html><head><style type=\"text/css\">p.s{}</style></head><body><br><br><p class=\"s\">Jan</p><br><br><p>Treść</p></body></html>", wynik);

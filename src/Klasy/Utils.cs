@@ -109,10 +109,10 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                 pelnaScieazkaObrazka = (nazwaPlikuBezRozszerzenia + "." + rozszerzeniePliku);
                 ZapiszObrazekZDanych(sciezkaZapisu, nazwaPlikuBezRozszerzenia, rozszerzeniePliku, ciagObrazkowyDanych);
             }
-            // Only plain http URLs are downloaded; the returned path ends in a backslash with no
-            // file name in that case, because pelnaScieazkaObrazka is set only for data URIs.
+            // Only plain http URLs are downloaded, under the name after the URL's last '/'.
             if (ciagObrazkowyDanych.IndexOf("http://") == 0)
             {
+                pelnaScieazkaObrazka = Path.GetFileName(ciagObrazkowyDanych);
                 ZapiszObrazekZInternetu(sciezkaZapisu, ciagObrazkowyDanych);
             }
             return (sciezkaZapisu + "\\" + pelnaScieazkaObrazka);
@@ -152,6 +152,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                 {
                     image.Save((sciezkaZapisu + "\\" + nazwaPlikuBezRozszerzeniem + "." + rozszerzeniePliku), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
+                image.Dispose();
             }
         }
 
