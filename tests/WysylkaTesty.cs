@@ -15,7 +15,6 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
 
         public static string SesjaZMailem(string temat, string doKogo = "jan@localhost;anna@localhost")
         {
-            // UtworzZalacznikStream keeps its file open, so each session gets its own.
             string zalacznik = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, "oferta.txt");
             File.WriteAllText(zalacznik, "oferta");
             return Srodowisko.NowaSesja("do", doKogo, "temat", temat, "tresc", "<html><body><p>Treść " + temat + "</p></body></html>",

@@ -98,13 +98,18 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
         {
             try
             {
-                // Handlers are added on every call without removal, so repeated connects on the
-                // same Smtp object print each event several times.
+                // Handlers are removed before they are added, so repeated connects on the same Smtp
+                // object print each event once.
                 if (bDebugCommand)
                 {
                     // Uses the static SmtpServer without creating it; this overload needs the
                     // seven-argument overload to have set the field first, otherwise the
                     // NullReferenceException goes to the catch below.
+                    SmtpServer.ResponseRead -= new SmtpResponseReadEventHandler(SmtpServer_ResponseRead);
+                    SmtpServer.RejectedRecipient -= new Rebex.Net.SmtpRejectedRecipientEventHandler(SmtpServer_RejectedRecipient);
+                    SmtpServer.CommandSent -= new Rebex.Net.SmtpCommandSentEventHandler(smtp_CommandSent);
+                    SmtpServer.TransferProgress -= new Rebex.Net.SmtpTransferProgressEventHandler(smtp_Transfer);
+                    SmtpServer.StateChanged -= new Rebex.Net.SmtpStateChangedEventHandler(smtp_StateChanged);
                     SmtpServer.ResponseRead += new SmtpResponseReadEventHandler(SmtpServer_ResponseRead);
                     SmtpServer.RejectedRecipient += new Rebex.Net.SmtpRejectedRecipientEventHandler(SmtpServer_RejectedRecipient);
                     SmtpServer.CommandSent += new Rebex.Net.SmtpCommandSentEventHandler(smtp_CommandSent);
@@ -229,6 +234,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                 {
                     return SmtpServer;
                 }
+                // A client that connected but did not log in is closed before the next call
+                // replaces the shared field.
+                RozlaczSmtp(SmtpServer);
                 // Messages are classified by substring; the English texts come from the library
                 // and system, "znany host" from a Polish-localised system message.
                 if (e.Message.IndexOf("established connection failed") > 0 || e.Message.IndexOf("has been encountered") > 0)
@@ -273,6 +281,11 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                 if (bDebugCommand)
                 {
                     // Relies on SmtpServer already existing, as in the four-argument overload.
+                    SmtpServer.ResponseRead -= new SmtpResponseReadEventHandler(SmtpServer_ResponseRead);
+                    SmtpServer.RejectedRecipient -= new Rebex.Net.SmtpRejectedRecipientEventHandler(SmtpServer_RejectedRecipient);
+                    SmtpServer.CommandSent -= new Rebex.Net.SmtpCommandSentEventHandler(smtp_CommandSent);
+                    SmtpServer.TransferProgress -= new Rebex.Net.SmtpTransferProgressEventHandler(smtp_Transfer);
+                    SmtpServer.StateChanged -= new Rebex.Net.SmtpStateChangedEventHandler(smtp_StateChanged);
                     SmtpServer.ResponseRead += new SmtpResponseReadEventHandler(SmtpServer_ResponseRead);
                     SmtpServer.RejectedRecipient += new Rebex.Net.SmtpRejectedRecipientEventHandler(SmtpServer_RejectedRecipient);
                     SmtpServer.CommandSent += new Rebex.Net.SmtpCommandSentEventHandler(smtp_CommandSent);

@@ -269,11 +269,12 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
         public void UtworzZalacznikStream(string strSciezka)
         {
-            // The stream is opened here and not closed by this method; the file stays locked while
-            // the attachment holds it.
-            System.IO.FileStream fs = new System.IO.FileStream(strSciezka, System.IO.FileMode.Open);
-            Rebex.Mail.Attachment zalacznik = new Rebex.Mail.Attachment(fs, System.IO.Path.GetFileName(strSciezka));
-            Wiadomosc.Attachments.Add(zalacznik);
+            // The attachment reads the stream when it is made, so the file is closed right after.
+            using (System.IO.FileStream fs = new System.IO.FileStream(strSciezka, System.IO.FileMode.Open))
+            {
+                Rebex.Mail.Attachment zalacznik = new Rebex.Mail.Attachment(fs, System.IO.Path.GetFileName(strSciezka));
+                Wiadomosc.Attachments.Add(zalacznik);
+            }
         }
 
         public void UsunZalacznik(int iIndex)

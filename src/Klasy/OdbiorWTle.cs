@@ -190,7 +190,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     for (int i = 0; i < x.Count; i++)
                         dt.Rows.Add(new object[] { g, x[i].UniqueId, i, Globalne.IdKonfiguracji });
 
-                    SqlConnection cnn = new SqlConnection(Globalne.ConnectionString);
+                    using (SqlConnection cnn = new SqlConnection(Globalne.ConnectionString))
                     using (SqlBulkCopy bulk = new SqlBulkCopy(cnn))
                     {
                         bulk.DestinationTableName = "ZD_EMAIL_Pop3Id";
@@ -361,7 +361,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     for (int i = 0; i < coll.Count; i++)
                         dt.Rows.Add(new object[] { g, coll[i].UniqueId, i, Globalne.IdKonfiguracji });
 
-                    SqlConnection cnn = new SqlConnection(Globalne.ConnectionString);
+                    using (SqlConnection cnn = new SqlConnection(Globalne.ConnectionString))
                     using (SqlBulkCopy bulk = new SqlBulkCopy(cnn))
                     {
                         bulk.DestinationTableName = "ZD_EMAIL_Pop3Id";

@@ -395,7 +395,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
 					SQLCommand.Parameters.Add("@Email_Do", SqlDbType.VarChar).Value = strEmailDo;
 					SQLCommand.Parameters.Add("@Email_DW", SqlDbType.VarChar).Value = strEmailDW;
-					SQLCommand.Parameters.Add("@Email_Od", SqlDbType.VarChar).Value = ((strEmailOd != null) ? strEmailOd : DBNull.Value.ToString());
+					SQLCommand.Parameters.Add("@Email_Od", SqlDbType.VarChar).Value = ((strEmailOd != null) ? (object)strEmailOd : DBNull.Value);
 					SQLCommand.Parameters.Add("@Email_UDW", SqlDbType.VarChar).Value = strEmailUDW;
                     
                     SQLCommand.Parameters.Add("@Tresc", SqlDbType.VarChar).Value = strTresc;
@@ -491,7 +491,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
                         SQLCommand.Parameters.Add("@Email_Do", SqlDbType.VarChar).Value = strEmailDo;
                         SQLCommand.Parameters.Add("@Email_DW", SqlDbType.VarChar).Value = strEmailDW;
-                        SQLCommand.Parameters.Add("@Email_Od", SqlDbType.VarChar).Value = ((strEmailOd != null) ? strEmailOd : DBNull.Value.ToString());
+                        SQLCommand.Parameters.Add("@Email_Od", SqlDbType.VarChar).Value = ((strEmailOd != null) ? (object)strEmailOd : DBNull.Value);
                         SQLCommand.Parameters.Add("@Email_UDW", SqlDbType.VarChar).Value = strEmailUDW;
 
                         SQLCommand.Parameters.Add("@Tresc", SqlDbType.VarChar).Value = strTresc;
@@ -585,7 +585,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     SQLCommand.CommandType = CommandType.StoredProcedure;
                     
                     SQLCommand.Parameters.Add("@Email_Do", SqlDbType.VarChar).Value = strEmailDo;
-                    SQLCommand.Parameters.Add("@Email_Od", SqlDbType.VarChar).Value = ((strEmailOd != null) ? strEmailOd : DBNull.Value.ToString());
+                    SQLCommand.Parameters.Add("@Email_Od", SqlDbType.VarChar).Value = ((strEmailOd != null) ? (object)strEmailOd : DBNull.Value);
                     
                     SQLCommand.Parameters.Add("@Tresc", SqlDbType.VarChar).Value = strTresc;
 
