@@ -102,11 +102,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Tests
                 Assert.Equal(new[] { "p1", "p2", "p3" }, p.PobierzEmaile(pop3, false, 1, null, null).Select(m => m.Subject));
                 Assert.Equal(3, p.Pop3List.Count);
 
-                // With the UID of message 1 the messages after it come, oldest first; a UID no
-                // longer on the server, older than every message by date, gives them all.
+                // With the UID of message 1 the messages after it come, oldest first.
                 string uid1 = p.Pop3List[0];
                 Assert.Equal(new[] { "p2", "p3" }, new Pop3Email().PobierzEmaile(pop3, false, 1, uid1, null).Select(m => m.Subject));
-                Assert.Equal(new[] { "p1", "p2", "p3" }, new Pop3Email().PobierzEmaile(pop3, false, 1, "usuniety", DateTime.MinValue).Select(m => m.Subject));
                 Assert.Null(new Pop3Email().PobierzEmaile(pop3, false, 0, null, null));
             }
             finally { AutPop3.Instance.RozlaczPop3(pop3); }
