@@ -185,7 +185,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
                 // Only the listed names trigger Login. An unknown name returns an unauthenticated
                 // connected client, not null.
-                switch (strTypAut.ToString().ToLower())
+                switch (strTypAut.ToLower())
                 {
                     case "auto":
                         ImapServer.Login(strLogin, strPassword, ImapAuthentication.Auto);

@@ -176,7 +176,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     // Matching is case-insensitive; any value other than ssl, tls or brak skips
                     // Connect, and Login below then fails on an unconnected client. A null strSSL
                     // throws and lands in the catch.
-                    switch (strSSL.ToString().ToLower())
+                    switch (strSSL.ToLower())
                     {
                         case "ssl":
                             SmtpServer.Connect(strSmtpServer, iPort, Rebex.Net.SslMode.Implicit);
@@ -192,7 +192,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                 // Auto and Plain pass strPassword unchanged, all other methods decode it first, so
                 // the caller must supply the form each branch expects; Watki passes an already
                 // decoded password.
-                switch (strTypAut.ToString().ToLower())
+                switch (strTypAut.ToLower())
                 {
                     case "auto":
                         SmtpServer.Login(strLogin, strPassword, Rebex.Net.SmtpAuthentication.Auto);

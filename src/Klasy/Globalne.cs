@@ -88,7 +88,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
         /// Queue&lt;T&gt; is not thread-safe; enqueuing and dequeuing from different threads needs
         /// external synchronization.
         /// </summary>
-        public static Queue<DMS.Library.Klasy.MailKreator> qKolejkaWysylajaca = new Queue<DMS.Library.Klasy.MailKreator>();
+        public static Queue<MailKreator> qKolejkaWysylajaca = new Queue<MailKreator>();
         public static Queue<Rebex.Mail.MailMessage> qKolejkaWysylajaca1 = new Queue<Rebex.Mail.MailMessage>();
 
         /// <summary>

@@ -196,11 +196,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
         public void UstawMessageId(string strMessageId)
         {
-            MessageId mess = new MessageId();
-            // Explicit conversion from string; the freshly constructed MessageId above is
-            // discarded.
-            mess = (MessageId)strMessageId;
-            Wiadomosc.MessageId = mess;
+            Wiadomosc.MessageId = (MessageId)strMessageId;
         }
 
         public void DodajNaglowek(string strNazwaNaglowka, string strWartosc)

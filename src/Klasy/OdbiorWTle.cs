@@ -248,7 +248,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                                                                           false,
                                                                           m.Priority.ToString().Replace("Normal" , "Normalny").Replace("High" , "Wysoki").Replace("Low" , "Niski"),
                                                                           m.Subject, m.InReplyTo.ToString(), "",
-                                                                          uniqueId, false, false, false, System.Text.Encoding.UTF8.GetString(m.ToByteArray(), 0, m.ToByteArray().Length), 1);
+                                                                          uniqueId, false, false, false, System.Text.Encoding.UTF8.GetString(m.ToByteArray()), 1);
 
                                 // Commas become ';' and quotes are removed so the procedures
                                 // receive one ';'-separated address list.
@@ -393,7 +393,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                             {
                                 // Sequence numbers are 1-based, matching Key + 1 from the 0-based
                                 // stored position.
-                                string uniqueId = ((ImapMessageInfo)ImapServer.GetMessageInfo(k.Key + 1, ImapListFields.UniqueId)).UniqueId.ToString();
+                                string uniqueId = ImapServer.GetMessageInfo(k.Key + 1, ImapListFields.UniqueId).UniqueId.ToString();
 
                                 MailMessage m = ImapServer.GetMailMessage(k.Key + 1);
 
@@ -408,7 +408,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                                                                           DateTime.Parse(m.Date.ToString()), m.Attachments.Count, false,
                                                                           m.Priority.ToString().Replace("Normal", "Normalny").Replace("High", "Wysoki").Replace("Low", "Niski"),
                                                                           m.Subject, m.InReplyTo.ToString(), "", uniqueId,
-                                                                          false, false, false, System.Text.Encoding.UTF8.GetString(m.ToByteArray(), 0, m.ToByteArray().Length),
+                                                                          false, false, false, System.Text.Encoding.UTF8.GetString(m.ToByteArray()),
                                                                           1);
 
                                 if (!string.IsNullOrEmpty(m.To.ToString()))

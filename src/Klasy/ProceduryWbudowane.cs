@@ -446,8 +446,6 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     
 					SQLConnection.Close();
 					SQLConnection.Dispose();
-					SQLConnection.Close();
-                    SQLConnection.Dispose();
                     
 					return iEmailId;
 				}
@@ -530,20 +528,16 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                         SQLConnection.ConnectionString = Globalne.ConnectionString;
                         SQLConnection.Open();
 
-                        DataTable dtDane = new DataTable("EmailId");
-
                         // Unlike the overload above, this one reads the new id from the first
-                        // column of the first row. If no row comes back, L is null and the
+                        // column of the first row. If no row comes back, oId is null and the
                         // ToString call throws, which the catch turns into a message box and a
                         // null result.
-                        object L = SQLCommand.ExecuteScalar();
+                        object oId = SQLCommand.ExecuteScalar();
 
                         // int.Parse fails on DBNull, whose string form does not parse as a number.
                         // That case also ends in the catch below.
-                        int? iEmailId = int.Parse(L.ToString());
+                        int? iEmailId = int.Parse(oId.ToString());
 
-                        SQLConnection.Close();
-                        SQLConnection.Dispose();
                         SQLConnection.Close();
                         SQLConnection.Dispose();
 
@@ -551,9 +545,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     }
                 }
             }
-            catch (Exception EX)
+            catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show("Wystąpił błąd:" + EX.Message);
+                System.Windows.Forms.MessageBox.Show("Wystąpił błąd:" + ex.Message);
                 return null;
             }
         }
@@ -1666,8 +1660,6 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
 					cnn.Close();
 					cnn.Dispose();
-                    cnn.Close();
-                    cnn.Dispose();
 
 					return strKodHasla;
 				}
@@ -1705,8 +1697,6 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
 					cnn.Close();
 					cnn.Dispose();
-                    cnn.Close();
-                    cnn.Dispose();
 
 					return strKodHasla;
 				}
@@ -1742,8 +1732,6 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
 					cnn.Close();
 					cnn.Dispose();
-                    cnn.Close();
-                    cnn.Dispose();
 
 					return strWersja;
 				}
@@ -1959,7 +1947,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
                     // Size -1 maps the parameter to varchar(max), so long layout XML is passed in
                     // full instead of being cut to a default length.
-                    SQLCommand.Parameters.Add("@UstawieniaXml", SqlDbType.VarChar, -1).Value = sr.ReadToEnd().ToString();
+                    SQLCommand.Parameters.Add("@UstawieniaXml", SqlDbType.VarChar, -1).Value = sr.ReadToEnd();
                     // Width and height are sent as NULL when the XML layout is saved. The overload
                     // below does the reverse, sending NULL XML with real dimensions, so the same
                     // procedure can store either kind of setting.

@@ -41,12 +41,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                 }
             );
 
-            watekPobierajacyMaila.Start();;
+            watekPobierajacyMaila.Start();
             watekPobierajacyMaila.Join();
-            if (MetodyWatku.Result != null)
-                return MetodyWatku.Result;
-
-            return null;
+            return MetodyWatku.Result;
         }
 
         public static void UruchomWatekWczytujace()
@@ -88,9 +85,6 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     {
                         mk = Globalne.qKolejkaWysylajaca.Dequeue();
                         smail = new SmtpEmail();
-                        phpemail = new Rebex.Mail.MailMessage();
-                        // The instance created just above is discarded; the message comes from the
-                        // MailKreator.
                         phpemail = mk.GetMailMessage();
 
 
@@ -98,9 +92,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                         // recorded below as sent.
                         smail.Wyslij(SmtpWysylajace, phpemail, Globalne.IdKonfiguracji.Value);
 
-                        // ToByteArray serialises the whole message twice here; the raw MIME is stored
-                        // as UTF-8 text, which changes bytes of non-UTF-8 parts.
-                        ProceduryWbudowane.DodajEmaila(phpemail.To.ToString(), phpemail.CC.ToString(), phpemail.From.ToString(), phpemail.Bcc.ToString(), phpemail.BodyHtml, DateTime.Parse(phpemail.Date.ToString()), phpemail.Attachments.Count, mk.Potwierdzenie(), mk.PobierzPriorytet(phpemail), phpemail.Subject, phpemail.InReplyTo.ToString(), phpemail.MessageId.Id.ToString(), null, true, false, true, Encoding.UTF8.GetString(phpemail.ToByteArray(), 0, phpemail.ToByteArray().Length), 2);
+                        // The raw MIME is stored as UTF-8 text, which changes bytes of non-UTF-8
+                        // parts.
+                        ProceduryWbudowane.DodajEmaila(phpemail.To.ToString(), phpemail.CC.ToString(), phpemail.From.ToString(), phpemail.Bcc.ToString(), phpemail.BodyHtml, DateTime.Parse(phpemail.Date.ToString()), phpemail.Attachments.Count, mk.Potwierdzenie(), mk.PobierzPriorytet(phpemail), phpemail.Subject, phpemail.InReplyTo.ToString(), phpemail.MessageId.Id.ToString(), null, true, false, true, Encoding.UTF8.GetString(phpemail.ToByteArray()), 2);
                     }
                     while (Globalne.qKolejkaWysylajaca.Count != 0);
                 }

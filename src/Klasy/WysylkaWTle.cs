@@ -134,7 +134,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
             bWybranoWyslij = true;
             bool wypelnioneDoKopii = false;
 
-            if (string.IsNullOrEmpty(EmailDo.ToString()))
+            if (string.IsNullOrEmpty(EmailDo))
                 wypelnioneDoKopii = false;
             else
                 wypelnioneDoKopii = true;
@@ -250,8 +250,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                 {
                     MailKreator EmailDoWyslania = Globalne.qKolejkaWysylajaca.Dequeue();
                     SmtpEmail s3e = new SmtpEmail();
-                    MailMessage MailMessageDoWyslania = new MailMessage();
-                    MailMessageDoWyslania = EmailDoWyslania.GetMailMessage();
+                    MailMessage MailMessageDoWyslania = EmailDoWyslania.GetMailMessage();
 
                     // Sending happens before the database write, so a failure in storing the
                     // message does not undo a send that already went out.
@@ -263,8 +262,8 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     {
                         ProceduryWbudowane.ModyfikujEmaila(MailMessageDoWyslania.To.ToString(), MailMessageDoWyslania.From.ToString(), MailMessageDoWyslania.BodyHtml, 
                                                            DateTime.Parse(MailMessageDoWyslania.Date.ToString()), MailMessageDoWyslania.Attachments.Count, EmailDoWyslania.Potwierdzenie(), 
-                                                           EmailDoWyslania.PobierzPriorytet(MailMessageDoWyslania), MailMessageDoWyslania.Subject, Encoding.UTF8.GetString(MailMessageDoWyslania.ToByteArray(), 0,
-                                                           MailMessageDoWyslania.ToByteArray().Length), Globalne.dictIdKod["Sent"], EmailDoWyslania.IdEmaila.Value);
+                                                           EmailDoWyslania.PobierzPriorytet(MailMessageDoWyslania), MailMessageDoWyslania.Subject, Encoding.UTF8.GetString(MailMessageDoWyslania.ToByteArray()),
+                                                           Globalne.dictIdKod["Sent"], EmailDoWyslania.IdEmaila.Value);
 
                         id_maila = EmailDoWyslania.IdEmaila;
                     }
@@ -274,7 +273,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                                                                   MailMessageDoWyslania.BodyHtml, DateTime.Parse(MailMessageDoWyslania.Date.ToString()),
                                                                   MailMessageDoWyslania.Attachments.Count, EmailDoWyslania.Potwierdzenie(), EmailDoWyslania.PobierzPriorytet(MailMessageDoWyslania),
                                                                   MailMessageDoWyslania.Subject, MailMessageDoWyslania.InReplyTo.ToString(), MailMessageDoWyslania.MessageId.Id, null,
-                                                                  true, false, true, System.Text.Encoding.UTF8.GetString(MailMessageDoWyslania.ToByteArray(), 0, MailMessageDoWyslania.ToByteArray().Length), 
+                                                                  true, false, true, System.Text.Encoding.UTF8.GetString(MailMessageDoWyslania.ToByteArray()),
                                                                   Globalne.dictIdKod["Sent"]);
 
                     // When id_maila is null this becomes an empty string, so the previous "-2"
@@ -304,16 +303,15 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     AutSmtp.Instance.RozlaczSmtp(smtpServer);
 
 
-                MailMessage MailMessageDoWyslania = new MailMessage();
-                MailMessageDoWyslania = EmailDoWyslania.GetMailMessage();
+                MailMessage MailMessageDoWyslania = EmailDoWyslania.GetMailMessage();
 
                 id_maila = ProceduryWbudowane.DodajEmaila(MailMessageDoWyslania.To.ToString(), MailMessageDoWyslania.CC.ToString(), 
                                                           MailMessageDoWyslania.From.ToString(), MailMessageDoWyslania.Bcc.ToString(),
                                                           MailMessageDoWyslania.BodyHtml, DateTime.Parse(MailMessageDoWyslania.Date.ToString()),
                                                           MailMessageDoWyslania.Attachments.Count, EmailDoWyslania.Potwierdzenie(), EmailDoWyslania.PobierzPriorytet(MailMessageDoWyslania),
                                                           MailMessageDoWyslania.Subject, MailMessageDoWyslania.InReplyTo.ToString(), MailMessageDoWyslania.MessageId.Id, null,
-                                                          true, false, true, System.Text.Encoding.UTF8.GetString(MailMessageDoWyslania.ToByteArray(), 0, 
-                                                          MailMessageDoWyslania.ToByteArray().Length), Globalne.dictIdKod["Outbox"]);
+                                                          true, false, true, System.Text.Encoding.UTF8.GetString(MailMessageDoWyslania.ToByteArray()),
+                                                          Globalne.dictIdKod["Outbox"]);
 
                 ID_Maila = id_maila.ToString();
 
