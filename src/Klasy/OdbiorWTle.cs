@@ -183,12 +183,12 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                 if (IdKonf > 0 && Pop3Server != null)
                 {
                     Pop3Server.GetMessageCount();
-                    var x = Pop3Server.GetMessageList(Pop3ListFields.UniqueId);
+                    var listaWiadomosci = Pop3Server.GetMessageList(Pop3ListFields.UniqueId);
 
                     // Row position i is 0-based. POP3 message numbers are 1-based, so later reads
                     // use Key + 1. For example, position 0 maps to message 1.
-                    for (int i = 0; i < x.Count; i++)
-                        dt.Rows.Add(new object[] { g, x[i].UniqueId, i, Globalne.IdKonfiguracji });
+                    for (int i = 0; i < listaWiadomosci.Count; i++)
+                        dt.Rows.Add(new object[] { g, listaWiadomosci[i].UniqueId, i, Globalne.IdKonfiguracji });
 
                     using (SqlConnection cnn = new SqlConnection(Globalne.ConnectionString))
                     using (SqlBulkCopy bulk = new SqlBulkCopy(cnn))
@@ -207,7 +207,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
                     // An empty mailbox returns null without calling UsunPop3Ids, so the rows for
                     // this Guid remain in the table.
-                    if (x.Count == 0)
+                    if (listaWiadomosci.Count == 0)
                         return null;
                     else
                     {

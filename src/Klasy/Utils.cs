@@ -60,12 +60,12 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
         public static string ZwrocNazwePliku(string fullFileName)
         {
             string nazwaPliku = "";
-            string text1 = Anagram(fullFileName);
-            int pozycjaOstatniegoZnaku = text1.IndexOf('\\');
+            string odwroconaSciezka = Anagram(fullFileName);
+            int pozycjaOstatniegoZnaku = odwroconaSciezka.IndexOf('\\');
             if (pozycjaOstatniegoZnaku != -1)
             {
-                string text2 = text1.Substring(0, pozycjaOstatniegoZnaku);
-                nazwaPliku = Anagram(text2);
+                string odwroconaNazwa = odwroconaSciezka.Substring(0, pozycjaOstatniegoZnaku);
+                nazwaPliku = Anagram(odwroconaNazwa);
             }
             else
             {
@@ -162,10 +162,9 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
         /// </summary>
         public static void ZapiszObrazekZInternetu(string sciezkaZapisu, string uri)
         {
-            string nazwafilenameEx = "";
-            nazwafilenameEx = Anagram(uri);
-            int pozycjaOstatniegoZnaku = nazwafilenameEx.IndexOf('/');
-            string filenameEx = nazwafilenameEx.Substring(0, pozycjaOstatniegoZnaku);
+            string odwroconyUri = Anagram(uri);
+            int pozycjaOstatniegoZnaku = odwroconyUri.IndexOf('/');
+            string filenameEx = odwroconyUri.Substring(0, pozycjaOstatniegoZnaku);
             filenameEx = Anagram(filenameEx);
 
             WebClient myWebClient = new WebClient();

@@ -73,7 +73,7 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
 
             MailKreator mk;
             SmtpEmail smail;
-            Rebex.Mail.MailMessage phpemail;
+            Rebex.Mail.MailMessage wiadomosc;
 
             if (SmtpWysylajace != null)
             {
@@ -85,16 +85,16 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                     {
                         mk = Globalne.qKolejkaWysylajaca.Dequeue();
                         smail = new SmtpEmail();
-                        phpemail = mk.GetMailMessage();
+                        wiadomosc = mk.GetMailMessage();
 
 
                         // The bool result is ignored, so a message rejected by the server is still
                         // recorded below as sent.
-                        smail.Wyslij(SmtpWysylajace, phpemail, Globalne.IdKonfiguracji.Value);
+                        smail.Wyslij(SmtpWysylajace, wiadomosc, Globalne.IdKonfiguracji.Value);
 
                         // The raw MIME is stored as UTF-8 text, which changes bytes of non-UTF-8
                         // parts.
-                        ProceduryWbudowane.DodajEmaila(phpemail.To.ToString(), phpemail.CC.ToString(), phpemail.From.ToString(), phpemail.Bcc.ToString(), phpemail.BodyHtml, DateTime.Parse(phpemail.Date.ToString()), phpemail.Attachments.Count, mk.Potwierdzenie(), mk.PobierzPriorytet(phpemail), phpemail.Subject, phpemail.InReplyTo.ToString(), phpemail.MessageId.Id.ToString(), null, true, false, true, Encoding.UTF8.GetString(phpemail.ToByteArray()), 2);
+                        ProceduryWbudowane.DodajEmaila(wiadomosc.To.ToString(), wiadomosc.CC.ToString(), wiadomosc.From.ToString(), wiadomosc.Bcc.ToString(), wiadomosc.BodyHtml, DateTime.Parse(wiadomosc.Date.ToString()), wiadomosc.Attachments.Count, mk.Potwierdzenie(), mk.PobierzPriorytet(wiadomosc), wiadomosc.Subject, wiadomosc.InReplyTo.ToString(), wiadomosc.MessageId.Id.ToString(), null, true, false, true, Encoding.UTF8.GetString(wiadomosc.ToByteArray()), 2);
                     }
                     while (Globalne.qKolejkaWysylajaca.Count != 0);
                 }

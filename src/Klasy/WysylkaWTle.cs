@@ -249,12 +249,12 @@ namespace PELSANIA.RALSAVEL.DMS.Library.Klasy
                 do
                 {
                     MailKreator EmailDoWyslania = Globalne.qKolejkaWysylajaca.Dequeue();
-                    SmtpEmail s3e = new SmtpEmail();
+                    SmtpEmail smtpEmail = new SmtpEmail();
                     MailMessage MailMessageDoWyslania = EmailDoWyslania.GetMailMessage();
 
                     // Sending happens before the database write, so a failure in storing the
                     // message does not undo a send that already went out.
-                    s3e.Wyslij(smtpServer, MailMessageDoWyslania, Globalne.IdKonfiguracji.Value);
+                    smtpEmail.Wyslij(smtpServer, MailMessageDoWyslania, Globalne.IdKonfiguracji.Value);
 
                     // A message with an existing id updates its row to "Sent". Otherwise a new row
                     // is added, flagged as sent, with its raw UTF-8 text.
